@@ -3,9 +3,8 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.UserControls
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
-    using Microsoft.Windows.Controls;
-    using DataGridComboBoxColumn = Microsoft.Windows.Controls.DataGridComboBoxColumn;
-    using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
+    using DataGridComboBoxColumn = System.Windows.Controls.DataGridComboBoxColumn;
+    using DataGridCell = System.Windows.Controls.DataGridCell;
 
 	/// <summary>
 	/// This class mimics the functionality based on
