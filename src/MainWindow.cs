@@ -3,6 +3,8 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Data;
+    using LorvaNo.Tools.DataLogger.ToolSuite.View_Models;
     using LorvaNo.Tools.DataLogger.ToolSuite.Views;
     using System.Security;
 
@@ -26,12 +28,36 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
             } // ctor
 
         /// <summary>
+        /// Gets the view model that the constructor set as the DataContext.
+        /// </summary>
+        private MainVM ViewModel
+            {
+            get
+                {
+                return (MainVM)this.DataContext;
+                } // getter
+            } // ViewModel
+
+        /// <summary>
+        /// Save a workspace when it has changes to save.
+        /// </summary>
+        /// <param name="workspace">The workspace, or null when there is none.</param>
+        private static void SaveWorkspace( WorkspaceVM workspace )
+            {
+            if ( workspace != null && workspace.SaveCommand.CanExecute( null ) )
+                {
+                workspace.SaveCommand.Execute( null );
+                } // if
+            } // SaveWorkspace
+
+        /// <summary>
         /// Create a new LorvaNo configuration file.
         /// </summary>
         /// <param name="sender">The Control that threw this event.</param>
         /// <param name="e">Any additional event data.</param>
         private void miNewConfig_Click( object sender, RoutedEventArgs e )
             {
+            ViewModel.CreateNewConfigurationFile.Execute( null );
             } // miNewConfig_Click
 
         /// <summary>
@@ -41,6 +67,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
         /// <param name="e">Any additional event data.</param>
         private void miOpenConfig_Click( object sender, RoutedEventArgs e )
             {
+            ViewModel.OpenConfigurationFile.Execute( null );
             } // miOpenConfig_Click
 
         /// <summary>
@@ -59,6 +86,8 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
         /// <param name="e">Any additional event data.</param>
         private void miSave_Click( object sender, RoutedEventArgs e )
             {
+            // The current item is the selected tab, which MainVM.SetActiveWorkspace moves.
+            SaveWorkspace( CollectionViewSource.GetDefaultView( ViewModel.Workspaces ).CurrentItem as WorkspaceVM );
             } // miSave_Click
 
         /// <summary>
@@ -68,6 +97,10 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
         /// <param name="e">Any additional event data.</param>
         private void miSaveAll_Click( object sender, RoutedEventArgs e )
             {
+            foreach ( WorkspaceVM workspace in ViewModel.Workspaces )
+                {
+                SaveWorkspace( workspace );
+                } // foreach workspace
             } // miSaveAll_Click
 
         /// <summary>
