@@ -172,6 +172,24 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.Tests
         }
 
         [Fact]
+        public void EditOfAFilterAddedAfterCreateMarksTheFileDirty()
+        {
+            string path = PathOf("e.mec");
+            var vm = new ConfigurationFileVM();
+            vm.CreateNewConfigFile(path);
+            var added = new ConfigurationFileVM.CANFilter();
+            vm.CANFilters.Add(added);
+            vm.SaveCommand.Execute(null);
+
+            added.EndingMessageID = 0x123;
+
+            Assert.True(vm.IsDirty);
+            Assert.True(vm.SaveCommand.CanExecute(null));
+            vm.SaveCommand.Execute(null);
+            Assert.Contains("Filter=0x0,0x123,S", File.ReadAllLines(path));
+        }
+
+        [Fact]
         public void CloseIsRefusedWhileDirty()
         {
             var vm = new ConfigurationFileVM();

@@ -224,6 +224,11 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
 
         private void CANFilters_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.NewItems != null)
+            {
+                foreach (CANFilter cf in e.NewItems)
+                    cf.CANFilterChanged += new EventHandler(cf_CANFilterChanged);
+            }
             SetDirty(true);
         }
 
@@ -424,8 +429,8 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
                 foreach (CANFilter cf in this.CANFilters)
                 {
                     // Removing a new delegate works because delegates built from the same instance
-                    // method and target compare equal. Filters created in Initialize are
-                    // unsubscribed here.
+                    // method and target compare equal. Filters created in Initialize or added
+                    // later are unsubscribed here.
                     cf.CANFilterChanged -= new EventHandler(cf_CANFilterChanged);
                 }
             }
