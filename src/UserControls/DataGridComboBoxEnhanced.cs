@@ -52,8 +52,11 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.UserControls
             // Reuses the binding attached to this column under ComboBox.ItemsSourceProperty. A
             // path-based Binding set on the cell's element resolves against that element's
             // DataContext, the row item, so each row can get its own list. Both display and
-            // editing elements receive it.
-            BindingOperations.SetBinding( element, ComboBox.ItemsSourceProperty, BindingOperations.GetBinding( this, ComboBox.ItemsSourceProperty ) );
+            // editing elements receive it. A column whose items source is no binding has nothing to
+            // copy; the base class has already given the element that source.
+            BindingBase binding = BindingOperations.GetBindingBase( this, ComboBox.ItemsSourceProperty );
+            if ( binding != null )
+                BindingOperations.SetBinding( element, ComboBox.ItemsSourceProperty, binding );
             } // CopyItemsSource
         } // class DataGridComboBoxEnhanced
     } // namespace
