@@ -194,8 +194,10 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.Model
             meConfigFile.FileName = fileName;
             if (File.Exists(fileName))
             {
-                FileStream fs = File.Open(fileName, FileMode.Open);
-                StreamReader sr = new StreamReader(fs);
+                // Opened for reading only, so a read-only file loads too; the using declarations
+                // close it when a bad value throws inside the loop.
+                using FileStream fs = File.Open(fileName, FileMode.Open, FileAccess.Read);
+                using StreamReader sr = new StreamReader(fs);
 
                 while (!sr.EndOfStream)
                 {
