@@ -14,10 +14,9 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
     {
         #region Private Members
         /// <summary>
-        /// Zero is a valid handle value, so Close before any Open calls canBusOff and canClose on
-        /// handle 0.
+        /// Zero is a valid handle value, so -1 marks that no channel is open and Close skips it.
         /// </summary>
-        private int _Handle = 0;
+        private int _Handle = -1;
         private Thread _ReceiveDateTimeThread;
         private volatile bool _AbortThreads = false;
         private Dictionary<string, int> _ChannelRefs = new Dictionary<string, int>();
@@ -103,12 +102,12 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
                 this._ReceiveDateTimeThread = null;
             }
 
-            // The handle is not reset after closing, so calling Close twice closes the same handle
-            // twice.
+            // The handle is reset after closing, so calling Close twice closes the handle once.
             if (this._Handle >= 0)
             {
                 KvaserCANLib.canBusOff(this._Handle);
                 KvaserCANLib.canClose(this._Handle);
+                this._Handle = -1;
             }
         }
 
