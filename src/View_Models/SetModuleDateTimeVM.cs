@@ -143,7 +143,9 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
 				catch
 					{
 					// Any exception from subscribing or opening becomes this status message. _SDT
-					// is left in place.
+					// is left in place and the port is cleared, so the commands stay disabled.
+					_SelectedPort = string.Empty;
+					FirePropertyChangedEvent( "SelectedPort" );
 					StatusMessage = "Error - couldn't open the port.";
 					FirePropertyChangedEvent( "StatusMessage" );
 					} // catch
