@@ -224,10 +224,10 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.Model
                             case "OUTPUTDEBUGTOCAN":
                                 // Only "T" in either case means true; any other value reads as
                                 // false.
-                                meConfigFile.OutputDebugToCAN = lineParts[1].ToUpper() == "T" ? true : false;
+                                meConfigFile.OutputDebugToCAN = lineParts[1].ToUpper() == "T";
                                 break;
                             case "USEERRORPASSIVEDETECTION":
-                                meConfigFile.UseErrorPassiveDetection = lineParts[1].ToUpper() == "T" ? true : false;
+                                meConfigFile.UseErrorPassiveDetection = lineParts[1].ToUpper() == "T";
                                 break;
                             case "CANID":
                                 meConfigFile.CANId = Convert.ToUInt32(lineParts[1], 16);
@@ -238,7 +238,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.Model
                                 meConfigFile.LogType = lineParts[1].ToUpper() == "C" ? E_LogType.Circular : E_LogType.Standard;
                                 break;
                             case "AUTOFLUSH":
-                                meConfigFile.AutoFlush = lineParts[1].ToUpper() == "T" ? true : false;
+                                meConfigFile.AutoFlush = lineParts[1].ToUpper() == "T";
                                 break;
                         }
                     }

@@ -411,9 +411,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
             {
                 get
                 {
-                    string result = string.Empty;
-
-                    return result;
+                    return string.Empty;
                 }
             }
             #endregion

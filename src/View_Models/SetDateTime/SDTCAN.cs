@@ -120,8 +120,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
             TimeSpan t = DateTime.Now - new DateTime(1970, 01, 01);
             Int32 x = (Int32)t.TotalSeconds;
 
-            byte[] dch = new byte[4];
-            dch = BitConverter.GetBytes(x);
+            byte[] dch = BitConverter.GetBytes(x);
 
             KvaserCANLib.canWrite(this._Handle, (int)(KvaserCANLib.SystemExtenedCommandCANIDs.CAN_MOBILIZER_SYS_EXT_CMD_SET_DATE_TIME), dch, 4, (uint)KvaserCANLib.MessageFlag.canMSG_STD);
         }
@@ -133,8 +132,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
             TimeSpan t = DateTime.UtcNow - new DateTime(1970, 01, 01);
             Int32 x = (Int32)t.TotalSeconds;
 
-            byte[] dch = new byte[4];
-            dch = BitConverter.GetBytes(x);
+            byte[] dch = BitConverter.GetBytes(x);
 
             KvaserCANLib.canWrite(this._Handle, (int)(KvaserCANLib.SystemExtenedCommandCANIDs.CAN_MOBILIZER_SYS_EXT_CMD_SET_DATE_TIME), dch, 4, (uint)KvaserCANLib.MessageFlag.canMSG_STD);
         }
@@ -250,9 +248,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
 
         public virtual string ToXml()
         {
-            string s = string.Empty;
-
-            s = "<CANDataPacket>";
+            string s = "<CANDataPacket>";
             s += string.Format("<MessageId>{0:X8}</MessageId>", this.MessageID);
             s += string.Format("<MessageLength>{0}</MessageLength>", this.MessageLength);
             s += string.Format("<TimeStamp>{0}</TimeStamp>", this.TimeStamp);
