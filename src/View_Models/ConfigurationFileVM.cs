@@ -140,7 +140,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
             {
                 // Only reported for the view to use; adding filters to CANFilters is not limited
                 // here.
-                return 10;
+                return (int)MEConfigurationFile.MAX_FILTERS;
             }
         }
         #endregion
