@@ -24,7 +24,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite
             InitializeComponent();
             // The view model lives on as the DataContext after the constructor returns, which is
             // why the dispose-before-losing-scope warning is suppressed on this constructor.
-            this.DataContext = new LorvaNo.Tools.DataLogger.ToolSuite.View_Models.MainVM();
+            this.DataContext = new MainVM();
             } // ctor
 
         /// <summary>

@@ -3,8 +3,6 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.UserControls
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
-    using DataGridComboBoxColumn = System.Windows.Controls.DataGridComboBoxColumn;
-    using DataGridCell = System.Windows.Controls.DataGridCell;
 
 	/// <summary>
 	/// This class mimics the functionality based on
