@@ -128,10 +128,10 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models
                     return;
                 }
             }
-            SetModuleDateTimeVM cfVM = new SetModuleDateTimeVM();
-            cfVM.RequestClose += this.vm_RequestClose;
-            Workspaces.Add(cfVM);
-            SetActiveWorkspace(cfVM);
+            SetModuleDateTimeVM sdtVM = new SetModuleDateTimeVM();
+            sdtVM.RequestClose += this.vm_RequestClose;
+            Workspaces.Add(sdtVM);
+            SetActiveWorkspace(sdtVM);
             StatusBarMessage = "";
 
         }
