@@ -19,8 +19,7 @@ namespace LorvaNo.Tools.DataLogger.ToolSuite.View_Models.SetDateTime
 
         public enum canStatus
         {
-            canOK = 0,
-            canERR_NOMSG = -2
+            canOK = 0
         }
 
         public enum canBitRate
